@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Drawing;
 using System.Windows.Forms;
 
-using TalroVel.MiForms.Defs;
 using TalroVel.MiForms.Validation;
 
 namespace ExpBuilder

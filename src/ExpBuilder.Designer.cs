@@ -627,7 +627,7 @@ namespace ExpBuilder
 			//check comp op of last subexp
 			SubExpPanel xPanel = (SubExpPanel) _xSubExpPanels[_xSubExpPanels.Count - 1];
 			SubExp xSubExp = xPanel.GetExpression();
-			if(xSubExp.CompOp.Comparison == ComparisonEnum.NONE) 
+			if(xSubExp.CompOp.Comparison == ComparisonEnum.Assignment) 
 			{
 				return false;
 			}

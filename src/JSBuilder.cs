@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using TalroVel.ElroVel.Validation;
+using TalroVel.MiForms.Validation;
 
 namespace ExpBuilder
 {
@@ -22,7 +22,7 @@ namespace ExpBuilder
                 // The first sub-expression has no joining operator, so its BooleanOp is ignored.
                 if (i > 0)
                 {
-                    if (se.BooleanOp == BooleanOpEnum.ANDop)
+                    if (se.BooleanOp == BooleanOpEnum.And)
                     {
                         jsString.Append(" && ");
                     }
@@ -33,13 +33,13 @@ namespace ExpBuilder
                 }
 
                 // Comparisons are wrapped in brackets so that chained && and || keep each
-                // condition whole; an assignment (CheckNoOp) is written without brackets.
-                if (se.CompOp.Comparison != ComparisonEnum.CheckNoOp)
+                // condition whole; an assignment is written without brackets.
+                if (se.CompOp.Comparison != ComparisonEnum.Assignment)
                 {
                     jsString.Append("(");
                 }
 				BuildJSForSubExp(se, jsString);
-                if (se.CompOp.Comparison != ComparisonEnum.CheckNoOp)
+                if (se.CompOp.Comparison != ComparisonEnum.Assignment)
                 {
                     jsString.Append(")");
                 }
@@ -52,7 +52,7 @@ namespace ExpBuilder
 		private void BuildJSForSubExp(SubExp xse, StringBuilder xsb)
 		{
 
-            if (xse.CompOp.Comparison == ComparisonEnum.CheckNoOp)
+            if (xse.CompOp.Comparison == ComparisonEnum.Assignment)
 			{
 				switch(xse.CompOp.ComparisonContext)
 				{
@@ -304,7 +304,7 @@ namespace ExpBuilder
 				}
 				xsb.Append(xse.Field.ImageAccessorJS);
 			}
-			else if(xse.CompOp.ComparisonContext == ComparisonContextEnum.File)
+			else if(xse.CompOp.ComparisonContext == ComparisonContextEnum.FileAttachment)
 			{
 				if(xse.CompOp.Not == true)
 				{
@@ -339,16 +339,16 @@ namespace ExpBuilder
 				{
 					switch(ot.Op)
 					{
-						case NumericOpEnum.plus:
+						case NumericOpEnum.Plus:
 							xsb.Append(" + ");
 							break;
-						case NumericOpEnum.minus:
+						case NumericOpEnum.Minus:
 							xsb.Append(" - ");
 							break;
-						case NumericOpEnum.times:
+						case NumericOpEnum.Multiple:
 							xsb.Append(" * ");
 							break;
-						case NumericOpEnum.divided:
+						case NumericOpEnum.Divide:
 							xsb.Append(" / ");
 							break;
 					}
@@ -386,7 +386,7 @@ namespace ExpBuilder
 				{
 					switch(ot.Op)
 					{
-						case StringOpEnum.plus:
+						case StringOpEnum.Concatenate:
 							// Later string operands are joined with " && ".
 							xsb.Append(" && ");
 							break;
@@ -415,50 +415,50 @@ namespace ExpBuilder
 				{
 					switch(ot.Op)
 					{
-						case DateOpEnum.addSeconds:
+						case DateOpEnum.PlusSecond:
 							xsb.Append(".AddSeconds(");
 							break;
-						case DateOpEnum.subSeconds:
+						case DateOpEnum.MinusSecond:
 							// Subtraction is written as adding a negated amount, so "0 - "
 							// precedes the operand inside the same Add call.
 							xsb.Append(".AddSeconds(0 - ");
 							break;
-						case DateOpEnum.addMinutes:
+						case DateOpEnum.PlusMinutes:
 							xsb.Append(".AddMinutes(");
 							break;
-						case DateOpEnum.subMinutes:
+						case DateOpEnum.MinusMinutes:
 							xsb.Append(".AddMinutes(0 - ");
 							break;
-						case DateOpEnum.addHours:
+						case DateOpEnum.PlusHours:
 							xsb.Append(".AddHours(");
 							break;
-						case DateOpEnum.subHours:
+						case DateOpEnum.MinusHours:
 							xsb.Append(".AddHours(0 - ");
 							break;
-						case DateOpEnum.addDays:
+						case DateOpEnum.PlusDays:
 							xsb.Append(".AddDays(");
 							break;
-						case DateOpEnum.subDays:
+						case DateOpEnum.MinusDays:
 							xsb.Append(".AddDays(0 - ");
 							break;
-						case DateOpEnum.addWeeks:
+						case DateOpEnum.PlusWeeks:
 							// Weeks are turned into days: an amount of 2 gives AddDays(7 * 2),
 							// which is 14 days.
 							xsb.Append(".AddDays(7 * ");
 							break;
-						case DateOpEnum.subWeeks:
+						case DateOpEnum.MinusWeeks:
 							xsb.Append(".AddDays(-7.0 * ");
 							break;
-						case DateOpEnum.addMonths:
+						case DateOpEnum.PlusMonths:
 							xsb.Append(".AddMonths(");
 							break;
-						case DateOpEnum.subMonths:
+						case DateOpEnum.MinusMonths:
 							xsb.Append(".AddMonths(0 - ");
 							break;
-						case DateOpEnum.addYears:
+						case DateOpEnum.PlusYears:
 							xsb.Append(".AddYears(");
 							break;
-						case DateOpEnum.subYears:
+						case DateOpEnum.MinusYears:
 							xsb.Append(".AddYears(0 - ");
 							break;
 					}

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using TalroVel.MiForms.Defs;
 using TalroVel.MiForms.Validation;
 
 namespace ExpBuilder

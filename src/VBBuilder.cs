@@ -37,14 +37,14 @@ namespace ExpBuilder
 					}
 				}
 				// Only comparisons are wrapped in parentheses, which keeps a Not together with its
-				// own term when the terms are joined by AndAlso or OrElse. Assignments (None) stay
+				// own term when the terms are joined by AndAlso or OrElse. Assignments stay
 				// bare.
-				if(sub.CompOp.Comparison != ComparisonEnum.None)
+				if(sub.CompOp.Comparison != ComparisonEnum.Assignment)
 				{
 					sb.Append("(");
 				}
 				BuildVBForSubExp(sub,sb);
-				if(sub.CompOp.Comparison != ComparisonEnum.None)
+				if(sub.CompOp.Comparison != ComparisonEnum.Assignment)
 				{
 					sb.Append(")");
 				}
@@ -56,11 +56,11 @@ namespace ExpBuilder
 		private void BuildVBForSubExp(SubExp xse, StringBuilder xsb)
 		{
 			// With no comparison the term becomes an assignment, Field = RHS, not a test.
-			if(xse.CompOp.Comparison == ComparisonEnum.None)
+			if(xse.CompOp.Comparison == ComparisonEnum.Assignment)
 			{
 				switch(xse.CompOp.ComparisonContext)
 				{
-					case ComparisonContextEnum.CharString:
+					case ComparisonContextEnum.String:
 						xsb.Append(xse.Field.StringAccessor);
 						xsb.Append(" = ");
 						BuildVBForStringRHSExpression(xse.StringRHSExpression,xsb);
@@ -132,19 +132,19 @@ namespace ExpBuilder
 					}
 					switch(xse.CompOp.Comparison)
 					{
-						case ComparisonEnum.Equal:
+						case ComparisonEnum.Equals:
 							xsb.Append(" = ");
 							break;
-						case ComparisonEnum.Greater:
+						case ComparisonEnum.GreaterThan:
 							xsb.Append(" > ");
 							break;
-						case ComparisonEnum.GreaterEqual:
+						case ComparisonEnum.GreaterThanOrEquals:
 							xsb.Append(" >= ");
 							break;
-						case ComparisonEnum.Less:
+						case ComparisonEnum.LessThan:
 							xsb.Append(" < ");
 							break;
-						case ComparisonEnum.LessEqual:
+						case ComparisonEnum.LessThanOrEquals:
 							xsb.Append(" <= ");
 							break;
 						default:
@@ -176,19 +176,19 @@ namespace ExpBuilder
 					}
 					switch(xse.CompOp.Comparison)
 					{
-						case ComparisonEnum.Equal:
+						case ComparisonEnum.Equals:
 							xsb.Append(" = ");
 							break;
-						case ComparisonEnum.Greater:
+						case ComparisonEnum.GreaterThan:
 							xsb.Append(" > ");
 							break;
-						case ComparisonEnum.GreaterEqual:
+						case ComparisonEnum.GreaterThanOrEquals:
 							xsb.Append(" >= ");
 							break;
-						case ComparisonEnum.Less:
+						case ComparisonEnum.LessThan:
 							xsb.Append(" < ");
 							break;
-						case ComparisonEnum.LessEqual:
+						case ComparisonEnum.LessThanOrEquals:
 							xsb.Append(" <= ");
 							break;
 						default:
@@ -200,7 +200,7 @@ namespace ExpBuilder
 						this.BuildVBForDateRHSExpression(xse.DateRHSExpression,xsb);
 					}
 				}
-				else if(xse.CompOp.ComparisonContext == ComparisonContextEnum.CharString)
+				else if(xse.CompOp.ComparisonContext == ComparisonContextEnum.String)
 				{	
 					if(xse.CompOp.Not)
 					{
@@ -217,7 +217,7 @@ namespace ExpBuilder
 						
 					switch(xse.CompOp.Comparison)
 					{
-						case ComparisonEnum.Equal:
+						case ComparisonEnum.Equals:
 							xsb.Append(" = ");
 							break;
 						case ComparisonEnum.Contains:
@@ -246,7 +246,7 @@ namespace ExpBuilder
 							xsb.Append(").ToLower()");
 						}
 					}
-					else if(xse.CompOp.Comparison == ComparisonEnum.Blank)
+					else if(xse.CompOp.Comparison == ComparisonEnum.IsEmpty)
 					{
 						xsb.Append(" = \"\"");
 					}
@@ -263,9 +263,9 @@ namespace ExpBuilder
 							break;
 					}
 				}
-				else if (xse.CompOp.ComparisonContext == ComparisonContextEnum.Selection)
+				else if (xse.CompOp.ComparisonContext == ComparisonContextEnum.Ink)
 				{	
-					// Selection, image, file and recording terms are written as the accessor
+					// Ink, image, file attachment and recording terms are written as the accessor
 					// alone, so each accessor must produce a Boolean for Not and AndAlso to be
 					// valid.
 					if(xse.CompOp.Not)
@@ -283,7 +283,7 @@ namespace ExpBuilder
 					xsb.Append(xse.Field.ImageAccessor);
 				}
 				
-				else if (xse.CompOp.ComparisonContext == ComparisonContextEnum.File)
+				else if (xse.CompOp.ComparisonContext == ComparisonContextEnum.FileAttachment)
 				{	
 					if(xse.CompOp.Not)
 					{
@@ -291,7 +291,7 @@ namespace ExpBuilder
 					}
 					xsb.Append(xse.Field.FileAttachmentAccessor);
 				}
-				else if (xse.CompOp.ComparisonContext == ComparisonContextEnum.Sound)
+				else if (xse.CompOp.ComparisonContext == ComparisonContextEnum.Recording)
 				{	
 					if(xse.CompOp.Not)
 					{
