@@ -469,6 +469,7 @@ namespace ExpBuilder
 			this._pnAddSubExp.Name = "_pnAddSubExp";
 			this._pnAddSubExp.Size = new System.Drawing.Size(660, 40);
 			this._pnAddSubExp.TabIndex = 1;
+			this._pnAddSubExp.MouseEnter += new System.EventHandler(this._pnAddSubExp_MouseEnter);
 			// 
 			// contextMenu1
 			// 

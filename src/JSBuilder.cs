@@ -387,8 +387,8 @@ namespace ExpBuilder
 					switch(ot.Op)
 					{
 						case StringOpEnum.Concatenate:
-							// Later string operands are joined with " && ".
-							xsb.Append(" && ");
+							// Later string operands are joined with " + ".
+							xsb.Append(" + ");
 							break;
 					}
 				}
