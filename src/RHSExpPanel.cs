@@ -380,7 +380,7 @@ namespace ExpBuilder
 			// validates it and fires the event.
 			if (xot != null)
 				if (xot.IsField)
-					xcb.Text = xot.Field.Name;
+					xcb.Text = xot.Field.Display;
 				else
 					xcb.Text = xot.Literal;
 			FireExpressionChanged();
