@@ -45,13 +45,12 @@ namespace ExpBuilderExample
 
 			Form xform = new Form();
 			xform.Text = "ExpBuilder example";
-			xform.Width = 760;
+			xform.Width = 840;
 			xform.Height = 480;
 
 			ExpBuilder.ExpBuilder xbuilder = new ExpBuilder.ExpBuilder(xFields);
 			xbuilder.Dock = DockStyle.Fill;
 			xbuilder.ThenMode = Array.IndexOf(args, "--then") >= 0;
-			xbuilder.AddSubExpPanel(null);
 
 			TextBox xtbCode = new TextBox();
 			xtbCode.Multiline = true;
@@ -79,6 +78,8 @@ namespace ExpBuilderExample
 			xform.Controls.Add(xbuilder);
 			xform.Controls.Add(xbtnShow);
 			xform.Controls.Add(xtbCode);
+			// Added once the builder has its docked width, which the row takes.
+			xbuilder.AddSubExpPanel(null);
 			Application.Run(xform);
 		}
 	}

@@ -124,7 +124,7 @@ namespace ExpBuilder.Tests
 			Assert.Equal("StringExpPanel", RightHandSide(xrow).Name);
 			Choose(xrow, Sample.Recording, "has no recording");
 			Assert.False(xcase.Visible);
-			Assert.Empty(xrow.Controls.OfType<RHSExpPanel>().Where(x => x.Visible));
+			Assert.DoesNotContain(xrow.Controls.OfType<RHSExpPanel>(), x => x.Visible);
 			Choose(xrow, Sample.Number, "<");
 			Assert.False(xcase.Visible);
 			Assert.Equal("NumericExpPanel", RightHandSide(xrow).Name);
