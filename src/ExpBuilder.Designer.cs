@@ -133,7 +133,7 @@ namespace ExpBuilder
 
 			//set up extra images
 			_btnAddSubExp.Image = _xAddImage;
-			_btnAddSubExp.Enabled = false;
+			_btnAddSubExp.Enabled = CanHaveMoreSubExps();
 
 			//place the add subexp button
 			RepositionAddSubExpButton();
@@ -579,6 +579,7 @@ namespace ExpBuilder
 
 			//put the add button in the correct place
 			RepositionAddSubExpButton();
+			_btnAddSubExp.Enabled = CanHaveMoreSubExps();
 		}
 
 		//----------------------------------------------------------------
@@ -619,11 +620,11 @@ namespace ExpBuilder
 		/// </summary>	
 		internal bool CanHaveMoreSubExps()
 		{
-			//check to see if any are invalid
-			if(!IsValid()) return false;
-
 			//if there are no subexps, answer is always YES
 			if (_xSubExpPanels.Count < 1) return true;
+
+			//check to see if any are invalid
+			if(!IsValid()) return false;
 
 			//check comp op of last subexp
 			SubExpPanel xPanel = (SubExpPanel) _xSubExpPanels[_xSubExpPanels.Count - 1];

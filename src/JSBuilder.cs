@@ -358,7 +358,7 @@ namespace ExpBuilder
 				{
 					xsb.Append(ot.Literal);
 				}
-				else if(ot.Field.NumericAccessorJS != "")
+				else if(ot.Field.NumericAccessorJS != null && ot.Field.NumericAccessorJS != "")
 				{
 					xsb.Append(ot.Field.NumericAccessorJS);
 				}
@@ -395,9 +395,8 @@ namespace ExpBuilder
 
 				if(ot.Literal != null && ot.Literal != "")
 				{
-					// Literals are wrapped in single quotes as they stand, with nothing escaped
-					// inside them.
-					xsb.Append("'" + ot.Literal + "'");
+					// Literals are wrapped in single quotes; a backslash or quote inside is escaped.
+					xsb.Append("'" + ot.Literal.Replace("\\", "\\\\").Replace("'", "\\'") + "'");
 				}
 				else
 				{
@@ -474,7 +473,7 @@ namespace ExpBuilder
 						// must hold the date in that form whatever the machine's locale.
 						xsb.Append("DateTime.Parse(\"" + ot.Literal + "\", new System.Globalization.CultureInfo(\"en-US\"))");
 					}
-					else if(ot.Field.DateAccessorJS != "")
+					else if(ot.Field.DateAccessorJS != null && ot.Field.DateAccessorJS != "")
 					{
 						xsb.Append(ot.Field.DateAccessorJS);
 					}
@@ -489,7 +488,7 @@ namespace ExpBuilder
 					{
 						xsb.Append(ot.Literal);
 					}
-					else if(ot.Field.NumericAccessorJS != "")
+					else if(ot.Field.NumericAccessorJS != null && ot.Field.NumericAccessorJS != "")
 					{
 						xsb.Append(ot.Field.NumericAccessorJS);
 					}

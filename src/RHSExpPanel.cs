@@ -268,6 +268,7 @@ namespace ExpBuilder
 				this.Controls.Remove(xdelpanel);
 				xdelpanel.Dispose();
 				_xSubExpPanels.Remove(xdelpanel);
+				_xPanelButtons.Remove(xdelpanel);
 				_btnAddSubExp.Top -= xdelpanel.Height;
 				this.Height -= xdelpanel.Height;
 				this.FireExpressionChanged();

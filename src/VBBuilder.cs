@@ -340,7 +340,7 @@ namespace ExpBuilder
 				{
 					xsb.Append(opt.Literal);
 				}		
-				else if(opt.Field.NumericAccessor != "")
+				else if(opt.Field.NumericAccessor != null && opt.Field.NumericAccessor != "")
 				{
 					xsb.Append(opt.Field.NumericAccessor);
 				}
@@ -373,9 +373,9 @@ namespace ExpBuilder
 				}
 				if(opt.Literal != null && opt.Literal != "")
 				{
-					// Literals are wrapped in double quotes without escaping, so a literal that
-					// contains a quote character ends the VB string early.
-					xsb.Append("\"" + opt.Literal + "\"");
+					// Literals are wrapped in double quotes; a quote inside is doubled, as VB
+					// reads it.
+					xsb.Append("\"" + opt.Literal.Replace("\"", "\"\"") + "\"");
 				}		
 				else
 				{
@@ -456,7 +456,7 @@ namespace ExpBuilder
 						xsb.Append("DateTime.Parse(\"" + opt.Literal + 
 							"\", new System.Globalization.CultureInfo(\"en-US\"))");
 					}		
-					else if(opt.Field.DateAccessor != "")
+					else if(opt.Field.DateAccessor != null && opt.Field.DateAccessor != "")
 					{
 						xsb.Append(opt.Field.DateAccessor);
 					}
@@ -472,7 +472,7 @@ namespace ExpBuilder
 					{
 						xsb.Append(opt.Literal);
 					}		
-					else if(opt.Field.NumericAccessor != "")
+					else if(opt.Field.NumericAccessor != null && opt.Field.NumericAccessor != "")
 					{
 						xsb.Append(opt.Field.NumericAccessor);
 					}

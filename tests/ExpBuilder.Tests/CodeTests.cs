@@ -19,7 +19,7 @@ namespace ExpBuilder.Tests
 		[Fact]
 		public void VBWritesEveryContext()
 		{
-			Assert.Equal("(Form.Name.Text.ToLower().IndexOf((\"Mr\" & Form.Name.Text).ToLower()) <> -1) _\r\n" +
+			Assert.Equal("(Form.Name.Text.ToLower().IndexOf((\"Mr \"\"O'Neil\"\"\" & Form.Name.Text).ToLower()) <> -1) _\r\n" +
 				"\t\tAndAlso (Not Form.Age.Value = ((1 + Form.Age.Value) * 2)) _\r\n" +
 				"\t\tOrElse (Form.Birthday.Value > DateTime.Parse(\"12/31/2026\", new System.Globalization.CultureInfo(\"en-US\")).AddDays(7 * 2).AddDays(0 - Form.Age.Value)) _\r\n" +
 				"\t\tAndAlso (Not Form.Name.Text = \"\") _\r\n" +
@@ -32,7 +32,7 @@ namespace ExpBuilder.Tests
 		[Fact]
 		public void JSWritesEveryContext()
 		{
-			Assert.Equal("(form.name.value.toLowerCase().indexOf(('Mr' + form.name.value).toLowerCase()) != -1)" +
+			Assert.Equal("(form.name.value.toLowerCase().indexOf(('Mr \"O\\'Neil\"' + form.name.value).toLowerCase()) != -1)" +
 				" && (form.Age.js != ((1 + form.Age.js) * 2))" +
 				" || (form.Birthday.js > DateTime.Parse(\"12/31/2026\", new System.Globalization.CultureInfo(\"en-US\")).AddDays(7 * 2).AddDays(0 - form.Age.js))" +
 				" && (form.name.value != '') && (! form.Signature.js) || (form.Photo.js) || (form.Contract.js) || (! form.Memo.js)",

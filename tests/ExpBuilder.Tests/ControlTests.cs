@@ -263,6 +263,8 @@ namespace ExpBuilder.Tests
 		public void SavedExpressionLoadsForEditingAndComesBack()
 		{
 			ExpBuilder xbuilder = Show(false);
+			Control xadd = AddStrip(xbuilder).Controls[0];
+			Assert.True(xadd.Enabled);
 			Assert.True(xbuilder.IsEmpty());
 			Assert.False(xbuilder.IsValid());
 			xbuilder.LoadExpression(Sample.Conditions());
@@ -271,6 +273,7 @@ namespace ExpBuilder.Tests
 			Assert.Equal(new VBBuilder().BuildVBForExpression(Sample.Conditions()), VB(xbuilder));
 			Assert.Equal(new JSBuilder().BuildJSForExpression(Sample.Conditions()), new JSBuilder().BuildJSForExpression(xbuilder.GetExpression()));
 			xbuilder.ClearExpression();
+			Assert.True(xadd.Enabled);
 			Assert.True(xbuilder.IsEmpty());
 			Assert.Empty(xbuilder.GetExpression().SubExps);
 		}

@@ -12,8 +12,9 @@ namespace ExpBuilder.Tests
 	/// </summary>
 	public static class Sample
 	{
-		public static Field Text = new Field("Name", "Form.Name.Text", "form.name.value", "", "", false,
-			"", "", false, "", "", "", "", "", "", "", "", "Full name");
+		// A host may leave the number and date accessors null.
+		public static Field Text = new Field("Name", "Form.Name.Text", "form.name.value", null, null, false,
+			null, null, false, "", "", "", "", "", "", "", "", "Full name");
 		public static Field Number = Kind("Age", "IsNumericSafe", 3);
 		public static Field Date = Kind("Birthday", "IsDateSafe", 6);
 		public static Field Ink = Kind("Signature", "IsInkSafe", 9);
@@ -77,7 +78,7 @@ namespace ExpBuilder.Tests
 			SubExp xsub = Row(BooleanOpEnum.And, Text, ComparisonContextEnum.String, ComparisonEnum.Contains, false);
 			xsub.CaseInsensitive = true;
 			xsub.StringRHSExpression = new StringRHSExpression();
-			xsub.StringRHSExpression.Operands = Operands<StringOpTuple>("Mr", StringOpEnum.Concatenate, Text);
+			xsub.StringRHSExpression.Operands = Operands<StringOpTuple>("Mr \"O'Neil\"", StringOpEnum.Concatenate, Text);
 			xexp.SubExps.Add(xsub);
 			xsub = Row(BooleanOpEnum.And, Number, ComparisonContextEnum.Numeric, ComparisonEnum.Equals, true);
 			xsub.NumericRHSExpression = new NumericRHSExpression();
