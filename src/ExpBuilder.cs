@@ -163,13 +163,13 @@ namespace ExpBuilder
 
 			//find the panel after the one being deleted
 			bool bFound = false;
-			SubExpPanel xpanelbefore = null;
+			SubExpPanel xpanelafter = null;
 			foreach (SubExpPanel xPanel in _xSubExpPanels)
 			{
 				if (bFound)
 				{
 					//get the first panel after the one being deleted
-					if (xpanelbefore == null) xpanelbefore = xPanel;
+					if (xpanelafter == null) xpanelafter = xPanel;
 					xPanel.Top -= xdelpanel.Height + 1;
 				}
 				else if (xPanel == xdelpanel)
@@ -177,8 +177,8 @@ namespace ExpBuilder
 					bFound = true;
 				}
 			}
-			if (xpanelbefore == null) xpanelbefore = (SubExpPanel) _xSubExpPanels[0];
-			xpanelbefore.SetFocus();
+			if (xpanelafter == null) xpanelafter = (SubExpPanel) _xSubExpPanels[0];
+			xpanelafter.SetFocus();
 
 			//get rid of the panel
 			_xSubExpPanels.Remove(xdelpanel);
@@ -190,7 +190,7 @@ namespace ExpBuilder
 			_btnAddSubExp.Enabled = CanHaveMoreSubExps();
 
 			ResetSubExpCombos();
-			xpanelbefore.SetFocus();
+			xpanelafter.SetFocus();
 
 			this.ResumeLayout();
 			_pnSubExps.ResumeLayout();

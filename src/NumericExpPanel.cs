@@ -70,10 +70,10 @@ namespace ExpBuilder
       xcb.EndUpdate();
       if (xot != null)
       {
-        TalroVel.MiForms.Validation.NumericOpTuple not = (TalroVel.MiForms.Validation.NumericOpTuple) xot;
+        TalroVel.MiForms.Validation.NumericOpTuple xnot = (TalroVel.MiForms.Validation.NumericOpTuple) xot;
         // The cast relies on the NumericOpEnum values matching the item order above, starting at
         // 0. Reordering the items changes which operator a saved rule loads as.
-        xcb.SelectedIndex = (int)not.Op;
+        xcb.SelectedIndex = (int)xnot.Op;
       }
     }
 
@@ -152,21 +152,21 @@ namespace ExpBuilder
         return;
 
       //prime the pump
-      TalroVel.MiForms.Validation.NumericOpTuple not = (TalroVel.MiForms.Validation.NumericOpTuple) xexp.Operands[0];
-      if (not.IsField)
+      TalroVel.MiForms.Validation.NumericOpTuple xnot = (TalroVel.MiForms.Validation.NumericOpTuple) xexp.Operands[0];
+      if (xnot.IsField)
         {
-          _cbField.Text = not.Field.Display;
+          _cbField.Text = xnot.Field.Display;
         }
       else
         {
-          _cbField.Text = not.Literal;
+          _cbField.Text = xnot.Literal;
         }
 
       // Operand 0 has no operator of its own, so rows start at index 1.
       for (int count = 1; count < xexp.Operands.Count; count ++)
       {
-        not = (TalroVel.MiForms.Validation.NumericOpTuple) xexp.Operands[count];
-        AddRow(not);
+        xnot = (TalroVel.MiForms.Validation.NumericOpTuple) xexp.Operands[count];
+        AddRow(xnot);
       }
 
     }
@@ -174,7 +174,7 @@ namespace ExpBuilder
     public TalroVel.MiForms.Validation.NumericRHSExpression GetExpression()
     {
       TalroVel.MiForms.Validation.NumericRHSExpression xexp = new TalroVel.MiForms.Validation.NumericRHSExpression();
-      TalroVel.MiForms.Validation.NumericOpTuple not = new TalroVel.MiForms.Validation.NumericOpTuple();
+      TalroVel.MiForms.Validation.NumericOpTuple xnot = new TalroVel.MiForms.Validation.NumericOpTuple();
 
       // This runs before SelectedItem is read, so typed text that names a field can be stored as
       // that field instead of as a literal.
@@ -182,38 +182,38 @@ namespace ExpBuilder
 
       if (_cbField.SelectedItem != null)
         {
-          not.Field = (TalroVel.MiForms.Validation.Field)_cbField.SelectedItem;
+          xnot.Field = (TalroVel.MiForms.Validation.Field)_cbField.SelectedItem;
         }
       else
         {
-          not.Literal = _cbField.Text;
+          xnot.Literal = _cbField.Text;
         }
 
-      xexp.Operands.Add(not);
+      xexp.Operands.Add(xnot);
 
       for (int i = 0; i < _xOperatorCombos.Count; i++)
         {
           ComboBox xop = (ComboBox)_xOperatorCombos[i];
           ComboBox xfield = (ComboBox)_xFieldCombos[i];
 
-          not = new TalroVel.MiForms.Validation.NumericOpTuple();
+          xnot = new TalroVel.MiForms.Validation.NumericOpTuple();
 
           CheckFieldMatch(xfield);
 
           if (xfield.SelectedItem != null)
             {
-              not.Field = (TalroVel.MiForms.Validation.Field)xfield.SelectedItem;
+              xnot.Field = (TalroVel.MiForms.Validation.Field)xfield.SelectedItem;
             }
           else
             {
-              not.Literal = xfield.Text;
+              xnot.Literal = xfield.Text;
             }
 
           // The index is cast straight back to the enum. An operator combo with nothing selected
           // gives -1.
-          not.Op = (TalroVel.MiForms.Validation.NumericOpEnum)xop.SelectedIndex;
+          xnot.Op = (TalroVel.MiForms.Validation.NumericOpEnum)xop.SelectedIndex;
 
-          xexp.Operands.Add(not);
+          xexp.Operands.Add(xnot);
         }
 
       return xexp;
