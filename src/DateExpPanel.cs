@@ -165,7 +165,7 @@ namespace ExpBuilder
 						// A fixed culture makes acceptance independent of the user's locale,
 						// reading month before day.
 						System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US");
-						DateTime xdate = DateTime.Parse(xcb.Text, ci);
+						DateTime.Parse(xcb.Text, ci);
 						return true;
 					}
 					catch

@@ -62,13 +62,11 @@ namespace ExpBuilder
 						BuildJSForStringRHSExpression(xse.StringRHSExpression, xsb);
 						break;
 					case ComparisonContextEnum.Numeric:
-						bool usingNumAccessor = false;
 						// The numeric accessor is used as an assignment target only if it is set
 						// and the field allows writing through it; otherwise the value goes to the
 						// string accessor.
 						if(xse.Field.NumericAccessorJS != null && xse.Field.NumericAccessorJS != "" && xse.Field.WriteNumericAccessor == true)
 						{
-							usingNumAccessor = true;
 							xsb.Append(xse.Field.NumericAccessorJS);
 						}
 						else

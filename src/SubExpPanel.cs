@@ -642,7 +642,7 @@ namespace ExpBuilder
 			xsubExp.CaseInsensitive = _cbCaseInsensitive.Checked;
 			
 			TalroVel.MiForms.Validation.ComparisonOperator xCompOp = (TalroVel.MiForms.Validation.ComparisonOperator) _cbOperator.SelectedItem;
-			xsubExp.CompOp = (TalroVel.MiForms.Validation.ComparisonOperator) _cbOperator.SelectedItem;
+			xsubExp.CompOp = xCompOp;
 			// The right-hand side is filled by context even for operators without one. Other
 			// contexts leave all right-hand sides unset.
 			switch (xCompOp.ComparisonContext)
