@@ -55,7 +55,7 @@ namespace ExpBuilder
 
 		private void BuildVBForSubExp(SubExp xse, StringBuilder xsb)
 		{
-			// With no comparison the term becomes an assignment, Field = RHS, not a test.
+			// An Assignment term becomes Field = RHS, not a test.
 			if(xse.CompOp.Comparison == ComparisonEnum.Assignment)
 			{
 				switch(xse.CompOp.ComparisonContext)
